@@ -8,12 +8,32 @@ using Xunit;
 namespace InstallTool.Tests
 {
     /// <summary>
-    /// Starts the built InstallTool.exe under Mono, as its users do. Linux keeps the low 8 bits
-    /// of the exit code: 997 is seen as 229.
+    /// Starts the built InstallTool.exe under Mono, as its users do, with the stand-ins of
+    /// stubs/ in place. Linux keeps the low 8 bits of the exit code: 997 is seen as 229.
     /// </summary>
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
         const int Warning = 997 & 0xFF;
+        static readonly string Stubs = FindStubs();
+        readonly string temp = Path.Combine(Path.GetTempPath(), "InstallToolTests-" + Guid.NewGuid().ToString("N"));
+
+        public ProgramTests()
+        {
+            Directory.CreateDirectory(temp);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(temp, true);
+        }
+
+        static string FindStubs()
+        {
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+                    return Path.Combine(dir.FullName, "stubs");
+            throw new DirectoryNotFoundException("stubs");
+        }
 
         static int Run(params string[] args)
         {
@@ -29,6 +49,7 @@ namespace InstallTool.Tests
                 UseShellExecute = false,
                 RedirectStandardError = true,
             };
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Stubs, "registry");
             if (env != null)
                 foreach (var pair in env)
                     info.EnvironmentVariables[pair.Key] = pair.Value;
@@ -50,6 +71,37 @@ namespace InstallTool.Tests
         public void NoArgumentExitsWithWarningCode()
         {
             Assert.Equal(Warning, Run());
+        }
+
+        [Fact]
+        public void CopyOverwritesExistingFile()
+        {
+            string source = Path.Combine(temp, "source.txt"), target = Path.Combine(temp, "target.txt");
+            File.WriteAllText(source, "new");
+            File.WriteAllText(target, "old");
+
+            Assert.Equal(Warning, Run("/copy", source, target));
+            Assert.Equal("new", File.ReadAllText(target));
+        }
+
+        [Fact]
+        public void DelRemovesFileAndFolderWithContent()
+        {
+            string file = Path.Combine(temp, "file.txt"), folder = Path.Combine(temp, "folder");
+            File.WriteAllText(file, "x");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "inner.txt"), "x");
+
+            Assert.Equal(Warning, Run("/del", file));
+            Assert.Equal(Warning, Run("/del", folder));
+            Assert.False(File.Exists(file));
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void PassThroughQuotesArgumentsWithSpacesAndReturnsExitCode()
+        {
+            Assert.Equal(2, Run("sh", "-c", "exit $#", "x", "a b", "c"));
         }
     }
 }
