@@ -50,6 +50,7 @@ namespace InstallTool.Tests
                 RedirectStandardError = true,
             };
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Stubs, "registry");
+            info.EnvironmentVariables["PATH"] = Stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             if (env != null)
                 foreach (var pair in env)
                     info.EnvironmentVariables[pair.Key] = pair.Value;
@@ -82,6 +83,21 @@ namespace InstallTool.Tests
 
             Assert.Equal(Warning, Run("/copy", source, target));
             Assert.Equal("new", File.ReadAllText(target));
+        }
+
+        [Fact]
+        public void CopyOfFolderCreatesTargetWithTopLevelFilesOnly()
+        {
+            string source = Path.Combine(temp, "source"), target = Path.Combine(temp, "new target");
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(source, "b c.txt"), "b c");
+            File.WriteAllText(Path.Combine(source, "sub", "inner.txt"), "x");
+
+            Assert.Equal(Warning, Run("/copy", source, target));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.txt")));
+            Assert.Equal("b c", File.ReadAllText(Path.Combine(target, "b c.txt")));
+            Assert.Empty(Directory.GetDirectories(target));
         }
 
         [Fact]
