@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -14,7 +13,9 @@ namespace InstallTool.Tests
     public class ProgramTests : IDisposable
     {
         const int Warning = 997 & 0xFF;
+        const string Regasm64 = "/Framework64/v2.0.50727/regasm.exe ";
         static readonly string Stubs = FindStubs();
+        static readonly string Assembly = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DorteRo.dll");
         readonly string temp = Path.Combine(Path.GetTempPath(), "InstallToolTests-" + Guid.NewGuid().ToString("N"));
 
         public ProgramTests()
@@ -35,27 +36,28 @@ namespace InstallTool.Tests
             throw new DirectoryNotFoundException("stubs");
         }
 
-        static int Run(params string[] args)
-        {
-            string stderr;
-            return Run(null, out stderr, args);
-        }
+        // What the next Run uses: the machine registry store and the working folder (null for
+        // this process's own); stderr holds what the program and the tools it started wrote.
+        string registry = Path.Combine(Stubs, "registry");
+        string workingDirectory;
+        string stderr;
 
-        static int Run(Dictionary<string, string> env, out string stderr, params string[] args)
+        int Run(params string[] args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallTool.exe");
             var info = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
+                WorkingDirectory = workingDirectory ?? Environment.CurrentDirectory,
             };
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Stubs, "registry");
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             info.EnvironmentVariables["PATH"] = Stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            if (env != null)
-                foreach (var pair in env)
-                    info.EnvironmentVariables[pair.Key] = pair.Value;
+            info.EnvironmentVariables["WINDIR"] = Path.Combine(Stubs, "Windows");
+            info.EnvironmentVariables["LOCALAPPDATA"] = temp;
             using (var process = Process.Start(info))
             {
+                // Ends when the tools that the program started without waiting have ended too.
                 var errors = process.StandardError.ReadToEndAsync();
                 // A message box opened by mistake would wait for OK forever.
                 if (!process.WaitForExit(30000))
@@ -118,6 +120,53 @@ namespace InstallTool.Tests
         public void PassThroughQuotesArgumentsWithSpacesAndReturnsExitCode()
         {
             Assert.Equal(2, Run("sh", "-c", "exit $#", "x", "a b", "c"));
+        }
+
+        [Fact]
+        public void GadgetInstallStartsRegasmWithCodebase()
+        {
+            string gadget = Path.Combine(temp, "Microsoft", "Windows Sidebar", "Gadgets", "AVerRadio.Gadget");
+            Directory.CreateDirectory(gadget);
+            File.WriteAllText(Path.Combine(gadget, "AVerRadio.dll"), "");
+
+            Assert.Equal(Warning, Run("/installAVerRadio"));
+            Assert.Contains(Regasm64 + "/codebase " + temp + "\\Microsoft\\Windows Sidebar\\Gadgets\\AVerRadio.Gadget\\AVerRadio.dll", stderr);
+            Assert.DoesNotContain("not found", stderr);
+        }
+
+        [Fact]
+        public void RegasmSwitchPassesWholeArgumentString()
+        {
+            Assert.Equal(Warning, Run("/regasm", "/u \"" + Assembly + "\""));
+            Assert.Contains(Regasm64 + "/u " + Assembly, stderr);
+        }
+
+        [Fact]
+        public void PassThroughMapsFrameworkTools()
+        {
+            Assert.Equal(0, Run("regasm", Assembly));
+            Assert.Contains(Regasm64 + Assembly, stderr);
+
+            // Mono's installutil reads an argument with a leading / as an option.
+            workingDirectory = Path.GetDirectoryName(Assembly);
+            Assert.Equal(0, Run("installutil", "DorteRo.dll"));
+        }
+
+        [Fact]
+        public void X86PicksFrameworkTools()
+        {
+            string environment = Path.Combine("LocalMachine", "system", "currentcontrolset", "control", "session manager", "environment", "values.xml");
+            registry = Path.Combine(temp, "registry");
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(registry, environment)));
+            File.WriteAllText(Path.Combine(registry, environment), File.ReadAllText(Path.Combine(Stubs, "registry", environment)).Replace("AMD64", "x86"));
+            const string regasm32 = "/Framework/v2.0.50727/regasm.exe ";
+
+            Assert.Equal(Warning, Run("/installAVerRadio"));
+            Assert.Contains(regasm32 + "/codebase ", stderr);
+            Assert.Equal(Warning, Run("/regasm", Assembly));
+            Assert.Contains(regasm32 + Assembly, stderr);
+            Assert.Equal(0, Run("regasm", Assembly));
+            Assert.Contains(regasm32 + Assembly, stderr);
         }
     }
 }
