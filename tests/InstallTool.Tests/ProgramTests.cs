@@ -15,6 +15,7 @@ namespace InstallTool.Tests
         const int Warning = 997 & 0xFF;
         const string Regasm64 = "/Framework64/v2.0.50727/regasm.exe ";
         static readonly string Stubs = FindStubs();
+        static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallTool.exe");
         static readonly string Assembly = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DorteRo.dll");
         readonly string temp = Path.Combine(Path.GetTempPath(), "InstallToolTests-" + Guid.NewGuid().ToString("N"));
 
@@ -44,12 +45,11 @@ namespace InstallTool.Tests
 
         int Run(params string[] args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallTool.exe");
-            var info = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")))
+            var info = new ProcessStartInfo("mono", string.Join(" ", new[] { Exe }.Concat(args).Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
-                WorkingDirectory = workingDirectory ?? Environment.CurrentDirectory,
+                WorkingDirectory = workingDirectory,
             };
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             info.EnvironmentVariables["PATH"] = Stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
