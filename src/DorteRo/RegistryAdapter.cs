@@ -165,6 +165,7 @@ namespace DorteRo
                 {
                     vals.Add(new KeyValue(subKeys[i], _RegistryKey.GetValue(subKeys[i]).ToString()));
                 }
+                _RegistryKey.Close();
             }
             catch (System.Exception)
             {

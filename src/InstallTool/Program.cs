@@ -198,6 +198,7 @@ namespace InstallTool
             {
                 System.Diagnostics.Process _Process = new System.Diagnostics.Process();
                 System.Diagnostics.ProcessStartInfo _ProcessStartInfo = new System.Diagnostics.ProcessStartInfo();
+                bool started = false;
                 _ProcessStartInfo.FileName = dosCommand;
                 _ProcessStartInfo.Arguments = dosArguments;
                 _ProcessStartInfo.UseShellExecute = false;
@@ -211,7 +212,11 @@ namespace InstallTool
                 {
                     if (_Process.Start())
                     {
+                        started = true;
                         int id = _Process.Id;
+                        // Drained while the wait runs, so that a tool writing more than the pipe
+                        // holds is not left blocked on it.
+                        System.Threading.Tasks.Task<string> output = _Process.StandardOutput.ReadToEndAsync();
                         if (milliseconds == 0)
                         {
                             _Process.WaitForExit();
@@ -241,8 +246,8 @@ namespace InstallTool
                         }
                         char[] buffer = new char[4048]; // const
 
-                        // Reads at most one buffer of output. The text is not used further.
-                        int length = _Process.StandardOutput.Read(buffer, 0, buffer.Length);
+                        // Keeps at most one buffer of output. The text is not used further.
+                        int length = new StringReader(output.Result).Read(buffer, 0, buffer.Length);
 
                         if (length > 0)
                         {
@@ -255,9 +260,9 @@ namespace InstallTool
                 }
                 finally
                 {
-                    // ExitCode can only be read once the process has exited, so otherwise ret
-                    // stays 999.
-                    if (_Process.HasExited)
+                    // ExitCode can only be read once a started process has exited, so otherwise
+                    // ret stays 999.
+                    if (started && _Process.HasExited)
                     {
                         ret = _Process.ExitCode;
                     }

@@ -120,6 +120,8 @@ namespace InstallTool.Tests
         public void PassThroughQuotesArgumentsWithSpacesAndReturnsExitCode()
         {
             Assert.Equal(2, Run("sh", "-c", "exit $#", "x", "a b", "c"));
+            // More output than a pipe holds.
+            Assert.Equal(3, Run("sh", "-c", "head -c 200000 /dev/zero; exit 3"));
         }
 
         [Fact]
