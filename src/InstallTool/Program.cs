@@ -213,7 +213,6 @@ namespace InstallTool
                     if (_Process.Start())
                     {
                         started = true;
-                        int id = _Process.Id;
                         // Drained while the wait runs, so that a tool writing more than the pipe
                         // holds is not left blocked on it.
                         System.Threading.Tasks.Task<string> output = _Process.StandardOutput.ReadToEndAsync();
@@ -246,13 +245,9 @@ namespace InstallTool
                         }
                         char[] buffer = new char[4048]; // const
 
-                        // Keeps at most one buffer of output. The text is not used further.
-                        int length = new StringReader(output.Result).Read(buffer, 0, buffer.Length);
-
-                        if (length > 0)
-                        {
-                            string result = new string(buffer, 0, length);
-                        }
+                        // Waits until the output is drained, then reads at most one buffer of it. The
+                        // text is not used further.
+                        new StringReader(output.Result).Read(buffer, 0, buffer.Length);
                     }
                 }
                 catch (System.Exception)
