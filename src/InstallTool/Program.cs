@@ -205,7 +205,6 @@ namespace InstallTool
                 _ProcessStartInfo.RedirectStandardInput = false;
                 _ProcessStartInfo.RedirectStandardOutput = true;
                 _ProcessStartInfo.CreateNoWindow = true;
-                _ProcessStartInfo.UseShellExecute = false;
                 _Process.StartInfo = _ProcessStartInfo;
 
                 try
