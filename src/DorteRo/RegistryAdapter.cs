@@ -147,7 +147,7 @@ namespace DorteRo
         public static List<KeyValue> ListValues(RegistryKey rootCategory, String path)
         {
             List<KeyValue> vals = new List<KeyValue>() ;
-            String[] subKeys = null;
+            String[] valueNames = null;
             RegistryKey _RegistryKey;
 
             try
@@ -159,11 +159,11 @@ namespace DorteRo
                 }
                 else
                 {
-                    subKeys = _RegistryKey.GetValueNames();
+                    valueNames = _RegistryKey.GetValueNames();
                 }
-                for (int i = 0; i < subKeys.Length; i++)
+                for (int i = 0; i < valueNames.Length; i++)
                 {
-                    vals.Add(new KeyValue(subKeys[i], _RegistryKey.GetValue(subKeys[i]).ToString()));
+                    vals.Add(new KeyValue(valueNames[i], _RegistryKey.GetValue(valueNames[i]).ToString()));
                 }
                 _RegistryKey.Close();
             }
@@ -171,7 +171,7 @@ namespace DorteRo
             {
                 AVerDebug.Log("[RegistryAdapter] Error when reading key: " + rootCategory.ToString() + "\\" + path);
             }
-            if (subKeys == null)
+            if (valueNames == null)
             {
                 AVerDebug.Log("Warning: no this subKey : " + rootCategory.ToString() + "\\" + path);
             }
