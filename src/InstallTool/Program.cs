@@ -242,11 +242,8 @@ namespace InstallTool
                         catch (System.Exception)
                         {
                         }
-                        char[] buffer = new char[4048]; // const
-
-                        // Waits until the output is drained, then reads at most one buffer of it. The
-                        // text is not used further.
-                        new StringReader(output.Result).Read(buffer, 0, buffer.Length);
+                        // Waits until the output is drained. The text is not used.
+                        output.Wait();
                     }
                 }
                 catch (System.Exception)
